@@ -120,6 +120,78 @@ namespace EPCoinAcceptor
         protected FRMRes frmOwner = null;
         private IEPUIDesigner grpOwner = null;
 
+        static CoinAcceptor()
+        {
+            eventCount = 4;
+            TYPENAME = "CoinAcceptor";
+            sDesc = "Drives a coin validator (TL4 or MDB), keeps credit and a total, and charges by time and by use";
+            DefImg = new Bitmap(16, 16);
+
+            PROPNames = new string[] { "Name", "Validator", "Settings", "ChkPeriod", "TimePrice", "UsePrice", "MinValue",
+                "LowValue", "CurValue", "TotalValue", "Status", "Paused", "CoinEnable", "Monitor" };
+            PROPDescs = new string[] {
+                "Name of the component",
+                "Coin validator type: MicroCoin TL4 or Multi-Drop Bus (MDB)",
+                "Validator settings: port, coin values and bill values, kept in the registry",
+                "Seconds between coin checks, 1 to 6",
+                "Price per second, charged on each check after Resume",
+                "Price charged by each Count1",
+                "Credit that raises GotMinValue",
+                "Low-credit threshold: at or below it the status is LowValue and ValueLow is raised",
+                "Current credit",
+                "Running total of all credit taken",
+                "Credit status: Disabled, NoValue, LowValue or HasValue",
+                "True when the coin check timer is not running",
+                "True when the validator is enabled",
+                "Lists the validator in the device monitor" };
+
+            // SetProp: a property and a value; AssignActs: an event and actions; SetValue, AddValue
+            // and SetTotal: a value.
+            clsPropertyDesc propParam = new clsPropertyDesc();
+            propParam.objProperty = new clsPropPerformerProp();
+            objMethods = new clsMethod[MethodCount];
+            objMethods[IDM_SetProp] = new clsMethod(propParam, new clsPropertyDesc());
+            objMethods[IDM_Start] = new clsMethod();
+            objMethods[IDM_Pause] = new clsMethod();
+            objMethods[IDM_Resume] = new clsMethod();
+            objMethods[IDM_Stop] = new clsMethod();
+            objMethods[IDM_Count1] = new clsMethod();
+            objMethods[IDM_Reset] = new clsMethod();
+            objMethods[IDM_AssignActs] = new clsMethod(new clsPropertyDesc(), new clsPropertyDesc());
+            objMethods[IDM_SetValue] = new clsMethod(new clsPropertyDesc());
+            objMethods[IDM_AddValue] = new clsMethod(new clsPropertyDesc());
+            objMethods[IDM_SetTotal] = new clsMethod(new clsPropertyDesc());
+            string[] methodNames = { "SetProp", "Start", "Pause", "Resume", "Stop", "Count1", "Reset",
+                "AssignActs", "SetValue", "AddValue", "SetTotal" };
+            string[] methodDescs = {
+                "Sets a property to a value",
+                "Enables the validator and starts checking coins; the credit starts at 0",
+                "Stops charging by time",
+                "Starts charging by time",
+                "Stops checking coins and disables the validator",
+                "Charges one use (UsePrice)",
+                "Clears the running total",
+                "Assigns actions to an event",
+                "Sets the current credit",
+                "Adds to the current credit and the running total",
+                "Sets the running total" };
+
+            EventNames = new string[] { "InsertCoin", "GotMinValue", "ValueLow", "ValueOut" };
+            EventDescs = new string[] {
+                "A coin or bill was taken",
+                "The credit reached MinValue",
+                "The credit fell to LowValue or below",
+                "The credit ran out" };
+
+            objUIType = new clsUIMessages(TYPENAME, sDesc);
+            objUIProperty = new clsUIMessages(PROPNames);
+            objUIPropertyDesc = new clsUIMessages(PROPDescs);
+            objUIMethod = new clsUIMessages(methodNames);
+            objUIMethodDesc = new clsUIMessages(methodDescs);
+            objUIEvent = new clsUIMessages(EventNames);
+            objUIEventDesc = new clsUIMessages(EventDescs);
+        }
+
 		public CoinAcceptor()
 		{
 			Init();
@@ -139,8 +211,8 @@ namespace EPCoinAcceptor
             propDescs[0].bRuntimeReadOnly = true;
             propDescs[0].nAttributes = (short)enmPropAttrb.attrNotUsedAsParameter;
 
-            propDescs[1] = new PropCoinValidatorTypeDesc(ID_Validator);
-            propDescs[2] = new PropCoinSettingDesc(ID_Settings);
+            propDescs[1] = new PropCoinValidatorTypeDesc(ID_Validator, false, enumCoinValidatorType.MicroCoinTL4);
+            propDescs[2] = new PropCoinSettingDesc(ID_Settings, false, null);
             
             // runtime properties
             propDescs[4] = new clsPropertyDesc(ID_TimePrice,false,0);
