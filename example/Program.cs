@@ -131,16 +131,7 @@ namespace EPCoinAcceptor.Example
 		/// <summary>Calls the method through DO, as the host runs an action.</summary>
 		static void Do(int methodIndex, params object[] values)
 		{
-			clsMethod method = perf.getMethod(methodIndex);
-			clsAction action = new clsAction();
-			action.nMethodID = methodIndex;
-			action.methodParams = new clsProperty[method.ParamCount];
-			for (int i = 0; i < method.ParamCount; i++)
-			{
-				action.methodParams[i] = method.getParameterType(i).objProperty.Clone2();
-				action.methodParams[i].setProperty(values[i]);
-			}
-			perf.DO(action, null, null);
+			perf.DO(new clsAction(methodIndex, perf.getMethod(methodIndex), values), null, null);
 		}
 
 		static void Run(string[] words)

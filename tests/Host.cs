@@ -63,16 +63,7 @@ namespace EPCoinAcceptor.Tests
 
 		public void Do(int method, params object[] values)
 		{
-			clsMethod m = Perf.getMethod(method);
-			clsAction action = new clsAction();
-			action.nMethodID = method;
-			action.methodParams = new clsProperty[m.ParamCount];
-			for (int i = 0; i < m.ParamCount; i++)
-			{
-				action.methodParams[i] = m.getParameterType(i).objProperty.Clone2();
-				action.methodParams[i].setProperty(values[i]);
-			}
-			Perf.DO(action, null, null);
+			Perf.DO(new clsAction(method, Perf.getMethod(method), values), null, null);
 		}
 
 		public void Set(int property, object value)

@@ -49,6 +49,7 @@ namespace EPCoinAcceptor.Tests
 				device.StandardInput.WriteLine("coin 2");
 				device.StandardInput.WriteLine("coin 3 returned");
 				device.StandardInput.WriteLine("coin 9");
+				device.StandardInput.WriteLine("bill 2 returned");
 				device.StandardInput.WriteLine("bill 1");
 				device.StandardInput.Flush();
 				Host.Pump(() => host.Events.Count >= 3);

@@ -46,6 +46,18 @@ namespace EPControl
 	{
 		public int nMethodID;
 		public clsProperty[] methodParams;
+
+		/// <summary>Each value goes into a copy of its parameter's property, as the host sets an action.</summary>
+		public clsAction(int methodID, clsMethod method, params object[] values)
+		{
+			nMethodID = methodID;
+			methodParams = new clsProperty[method.ParamCount];
+			for (int i = 0; i < method.ParamCount; i++)
+			{
+				methodParams[i] = method.getParameterType(i).objProperty.Clone2();
+				methodParams[i].setProperty(values[i]);
+			}
+		}
 	}
 
 	/// <summary>Names a property of a performer.</summary>

@@ -5,6 +5,7 @@
  *   coin T            a coin of type T deposited to the cash box
  *   coin T returned   a coin of type T returned
  *   bill T            a bill of type T stacked
+ *   bill T returned   a bill of type T returned
  * Each POLL (coin changer 0B, bill validator 33) is answered with what is queued for that device
  * once the device is enabled by its COIN TYPE (0C) or BILL TYPE (34) command, else with ACK (00).
  * It ends, removing the link, at the end of its input.
@@ -77,6 +78,8 @@ static void input_line(char *line)
 			add(&coin, 0x70 | type, 1);		/* 01 11 xxxx: returned */
 		else if (strcmp(word, "bill") == 0 && extra[0] == 0)
 			add(&bill, 0x80 | type, 0);		/* 1 000 xxxx: stacked */
+		else if (strcmp(word, "bill") == 0 && strcmp(extra, "returned") == 0)
+			add(&bill, 0xA0 | type, 0);		/* 1 010 xxxx: returned */
 		else
 			fprintf(stderr, "unknown: %s\n", line);
 	}
