@@ -92,7 +92,7 @@ namespace EPCoinAcceptor.Tests
 				host.Do(Host.Resume);
 				for (int i = 0; i < 5; i++)
 					host.Performer._onCheckCoin();
-				Assert.Equal(0.0, host.Get(Host.CurValue));
+				Assert.Equal(0.0, host.Get(Host.CurValue));		// CountDown stops at 0, the total stays
 				Assert.Equal(new[] { "InsertCoin", "GotMinValue", "ValueLow", "ValueOut" }, host.Events);
 				Assert.Equal(enmCoinState.NoValue, host.Get(Host.Status));
 				Assert.Equal(40.0, host.Get(Host.TotalValue));

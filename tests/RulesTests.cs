@@ -25,16 +25,6 @@ namespace EPCoinAcceptor.Tests
 		}
 
 		[Fact]
-		public void CountDownStopsAtZeroAndLeavesTheTotal()
-		{
-			CoinSetting coin = new CoinSetting();
-			coin.AddCoinValue(50);
-			coin.CountDown(75);
-			Assert.Equal(0.0, coin.CurrentValue);
-			Assert.Equal(50.0, coin.TotalValue);
-		}
-
-		[Fact]
 		public void LoadSettingFallsBackToPort1()
 		{
 			CoinSetting coin = new CoinSetting();
