@@ -60,7 +60,7 @@ namespace EPCoinAcceptor.Example
 					else
 						ui.Send(delegate { Run(words); }, null);
 				}
-				ui.Send(delegate { perf.OnClosing(); Application.Exit(); }, null);
+				ui.Send(delegate { perf.OnClosing(); Application.ExitThread(); }, null);
 			});
 			reader.IsBackground = true;
 			reader.Start();

@@ -350,9 +350,7 @@ namespace EPCoinAcceptor
             coin.OnGetValue += new EventHandler(coin_OnGetValue);
             createCoinForm();
             bool bReload = false;
-            // Properties are replayed from index 1 upward, so ChkPeriod (3) runs before TimePrice
-            // (4) and timeAmount uses the loaded period. Reordering the property IDs would break
-            // that. Index 0, the name, is skipped.
+            // Properties are replayed from index 1 upward. Index 0, the name, is skipped.
             for (int i = 1; i < PropertyCount; i++)
             {
                 ((IProperties)this).OnPropertyChange(i, propDescs[i].objProperty.getCoreValue(), ref bReload);
@@ -444,7 +442,8 @@ namespace EPCoinAcceptor
         }
         /// <summary>
         /// State machine over credit. Zero or less moves to NoValue and raises ValueOut only when
-        /// leaving Normal or LoValue. Above lo moves to Normal. At or below lo, Normal drops to
+        /// leaving Normal or LoValue. Credit below minValue keeps NoValue, so GotMinValue is raised
+        /// once minValue is reached. Above lo moves to Normal. At or below lo, Normal drops to
         /// LoValue and raises ValueLow, while NoValue moves to LoValue silently.
         /// </summary>
         private void setState()
@@ -469,7 +468,7 @@ namespace EPCoinAcceptor
                 // This raises GotMinValue again if credit was set directly, through SetValue or
                 // AddValue, while the status was NoValue. The status itself is updated by the lo
                 // check below.
-                if (coin.CurrentValue > minValue)
+                if (coin.CurrentValue >= minValue)
                 {
                     if (Status == enmCoinState.NoValue)
                     {
@@ -478,7 +477,7 @@ namespace EPCoinAcceptor
                 }
                 if (coin.CurrentValue > lo)
                 {
-                    if (Status != enmCoinState.Normal)
+                    if (Status != enmCoinState.Normal && (Status != enmCoinState.NoValue || coin.CurrentValue >= minValue))
                     {
                         Status = enmCoinState.Normal;
                     }
@@ -490,7 +489,7 @@ namespace EPCoinAcceptor
                         Status = enmCoinState.LoValue;
                         eValueLow.epHandler(this, null);
                     }
-                    else if (Status == enmCoinState.NoValue)
+                    else if (Status == enmCoinState.NoValue && coin.CurrentValue >= minValue)
                     {
                         Status = enmCoinState.LoValue;
                     }
@@ -759,14 +758,13 @@ namespace EPCoinAcceptor
                                 period = chkPeriod * 1000; 
                                 if (frmOwner != null && frmOwner.IsDisposed == false)
                                     frmOwner.SetTimer(period);
+                                timeAmount = clsProperty.ToDouble(propDescs[ID_TimePrice].objProperty.getCoreValue()) * chkPeriod;
                                 break;
                             case ID_TimePrice:
                                 double val = clsProperty.ToDouble(coreData);
                                 // The time price is per second and one tick covers chkPeriod
                                 // seconds. With price 0.5 and chkPeriod 4, each tick deducts 2.0.
-                                // timeAmount is computed only when this property changes, so
-                                // ChkPeriod must be applied before TimePrice for the product to
-                                // use the new period.
+                                // A change of ChkPeriod computes timeAmount again.
                                 timeAmount = val * chkPeriod;
                                 break;
                             case ID_UsePrice:
@@ -796,8 +794,9 @@ namespace EPCoinAcceptor
                         ((IProperties)this).Changed = true;
                     }
                 }
-                catch
+                catch (Exception err)
                 {
+                    clsAppGlobals.NotifyException(this, err);
                 }
             }
         }

@@ -786,7 +786,7 @@ namespace EPCoinAcceptor
 
 		public virtual string Status()
 		{
-			if ( Enabled )
+			if ( Enabled || nError != 0 )
 			{
 				if ( nError != 0 )
 				{
@@ -876,16 +876,19 @@ namespace EPCoinAcceptor
 
 
 		/// <summary>
-		/// The native-driver path reloads from the registry before editing, and only coin values
-		/// and port are taken back. For the other type, one form is reused for both the dialog and
-		/// the port. Either way it returns true only when the dialog ends with OK.
+		/// The native-driver path reloads from the registry before editing, keeping the current
+		/// credit, and only coin values and port are taken back. For the other type, one form is
+		/// reused for both the dialog and the port. Either way it returns true only when the dialog
+		/// ends with OK.
 		/// </summary>
 		public virtual bool showSelectionDialog(Form frmOwner, ref Object retValue)
 		{
 			if ( validatorType == enumCoinValidatorType.MicroCoinTL4 )
 			{
 				dlgPropCoinSetting				frm = new dlgPropCoinSetting();
+				double							curValue = nCurValue;
 				this.LoadSetting();
+				nCurValue = curValue;
 				frm.LoadData(this);
 
 				if ( clsAppGlobals.ShowModule(frm, frmOwner) == DialogResult.OK )

@@ -48,9 +48,12 @@ namespace EPCoinAcceptor.Tests
 				Assert.True((bool)host.Get(Host.CoinEnable));
 				Assert.False((bool)host.Get(Host.Paused));
 
-				File.AppendAllText("COM1", "1 3");
-				Host.Pump(() => host.Events.Count >= 2);
-				Assert.Equal(new[] { "InsertCoin", "GotMinValue" }, host.Events);
+				File.AppendAllText("COM1", "1");		// below MinValue: the status stays NoValue
+				Host.Pump(() => host.Events.Count >= 1);
+				Assert.Equal(enmCoinState.NoValue, host.Get(Host.Status));
+				File.AppendAllText("COM1", "3");
+				Host.Pump(() => host.Events.Count >= 3);
+				Assert.Equal(new[] { "InsertCoin", "InsertCoin", "GotMinValue" }, host.Events);
 				Assert.Equal(30.0, host.Get(Host.CurValue));
 				Assert.Equal(30.0, host.Get(Host.TotalValue));
 				Assert.Equal(enmCoinState.Normal, host.Get(Host.Status));
@@ -87,10 +90,13 @@ namespace EPCoinAcceptor.Tests
 				Assert.Equal(enmCoinState.LoValue, host.Get(Host.Status));
 
 				host.Do(Host.Pause);
+				host.Set(Host.ChkPeriod, 4);		// 10 a tick of 4 seconds
 				host.Performer._onCheckCoin();
 				Assert.Equal(20.0, host.Get(Host.CurValue));
 				host.Do(Host.Resume);
-				for (int i = 0; i < 5; i++)
+				host.Performer._onCheckCoin();
+				Assert.Equal(10.0, host.Get(Host.CurValue));
+				for (int i = 0; i < 2; i++)
 					host.Performer._onCheckCoin();
 				Assert.Equal(0.0, host.Get(Host.CurValue));		// CountDown stops at 0, the total stays
 				Assert.Equal(new[] { "InsertCoin", "GotMinValue", "ValueLow", "ValueOut" }, host.Events);
@@ -156,6 +162,7 @@ namespace EPCoinAcceptor.Tests
 			using (Host host = new Host())
 			{
 				clsPropertyDesc settings = host.Props[Host.Settings];
+				host.Do(Host.AddValue, 30);
 				object value = null;
 				Host.WhenShown(delegate(System.Windows.Forms.Form dlg)
 				{
@@ -166,6 +173,7 @@ namespace EPCoinAcceptor.Tests
 				Assert.True(settings.showSelectionDialog(null, ref value));
 				host.Props.setProperty(Host.Settings, null, value);
 				Assert.Equal(20, host.Coin.coinValues[1]);
+				Assert.Equal(30.0, host.Get(Host.CurValue));		// the credit is kept
 
 				Host.WhenShown(delegate(System.Windows.Forms.Form dlg)
 				{

@@ -43,7 +43,7 @@ namespace EPCoinAcceptor.Tests
 			File.Delete("COM2");
 			Assert.False(coin.Enable());
 			Assert.NotEqual(0, coin.nError);
-			Assert.Equal("Disabled", coin.Status());
+			Assert.Equal("Error code: " + coin.nError, coin.Status());
 
 			File.WriteAllText("COM2", "");
 			Assert.True(coin.Enable());
