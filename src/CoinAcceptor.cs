@@ -207,37 +207,37 @@ namespace EPCoinAcceptor
         //-----------------------------------------------------------------------------
         void Init()
         {
-            propDescs[0] = new clsPropertyDesc(ID_Name,false,"Coin1");
-            propDescs[0].bRuntimeReadOnly = true;
-            propDescs[0].nAttributes = (short)enmPropAttrb.attrNotUsedAsParameter;
+            propDescs[ID_Name] = new clsPropertyDesc(ID_Name,false,"Coin1");
+            propDescs[ID_Name].bRuntimeReadOnly = true;
+            propDescs[ID_Name].nAttributes = (short)enmPropAttrb.attrNotUsedAsParameter;
 
-            propDescs[1] = new PropCoinValidatorTypeDesc(ID_Validator, false, enumCoinValidatorType.MicroCoinTL4);
-            propDescs[2] = new PropCoinSettingDesc(ID_Settings, false, null);
+            propDescs[ID_Validator] = new PropCoinValidatorTypeDesc(ID_Validator, false, enumCoinValidatorType.MicroCoinTL4);
+            propDescs[ID_Settings] = new PropCoinSettingDesc(ID_Settings, false, null);
             
             // runtime properties
-            propDescs[4] = new clsPropertyDesc(ID_TimePrice,false,0);
-            propDescs[5] = new clsPropertyDesc(ID_UsePrice,false,0);
-            // Index 3 is filled after 4 and 5, but only the slot index matters here. Each slot
-            // must match its ID_ constant because lookups index by ID.
-            propDescs[3] = new clsPropertyDesc(ID_ChkPeriod,false,1);
-            propDescs[6] = new clsPropertyDesc(ID_MinValue,false,0);
-            propDescs[7] = new clsPropertyDesc(ID_LowValue,false,500);
+            propDescs[ID_TimePrice] = new clsPropertyDesc(ID_TimePrice,false,0);
+            propDescs[ID_UsePrice] = new clsPropertyDesc(ID_UsePrice,false,0);
+            // ChkPeriod is filled after TimePrice and UsePrice, but only the slot matters here.
+            // Each slot must match its ID_ constant because lookups index by ID.
+            propDescs[ID_ChkPeriod] = new clsPropertyDesc(ID_ChkPeriod,false,1);
+            propDescs[ID_MinValue] = new clsPropertyDesc(ID_MinValue,false,0);
+            propDescs[ID_LowValue] = new clsPropertyDesc(ID_LowValue,false,500);
 
-            propDescs[8] = new clsPropertyDesc(ID_CurValue, false, 0);
-            propDescs[8].bRuntimeReadOnly = true;
-            propDescs[8].bReadOnly = true;
+            propDescs[ID_CurValue] = new clsPropertyDesc(ID_CurValue, false, 0);
+            propDescs[ID_CurValue].bRuntimeReadOnly = true;
+            propDescs[ID_CurValue].bReadOnly = true;
 
-            propDescs[9] = new clsPropertyDesc(ID_TotalValue, false, 0);
-            propDescs[9].bRuntimeReadOnly = true;
-            propDescs[9].bReadOnly = true;
+            propDescs[ID_TotalValue] = new clsPropertyDesc(ID_TotalValue, false, 0);
+            propDescs[ID_TotalValue].bRuntimeReadOnly = true;
+            propDescs[ID_TotalValue].bReadOnly = true;
 
-            propDescs[10] = new PropCoinStatusDesc(ID_Status, false, enmCoinState.NoValue);
-            propDescs[10].bRuntimeReadOnly = true;
-            propDescs[10].bReadOnly = true;
+            propDescs[ID_Status] = new PropCoinStatusDesc(ID_Status, false, enmCoinState.NoValue);
+            propDescs[ID_Status].bRuntimeReadOnly = true;
+            propDescs[ID_Status].bReadOnly = true;
 
-            propDescs[11] = new clsPropBoolDesc(ID_Paused, false, true);
-            propDescs[11].bRuntimeReadOnly = true;
-            propDescs[11].bReadOnly = true;
+            propDescs[ID_Paused] = new clsPropBoolDesc(ID_Paused, false, true);
+            propDescs[ID_Paused].bRuntimeReadOnly = true;
+            propDescs[ID_Paused].bReadOnly = true;
 
             propDescs[ID_CoinEnable] = new clsPropBoolDesc(ID_CoinEnable, false, true);
             propDescs[ID_CoinEnable].bRuntimeReadOnly = true;
@@ -281,14 +281,14 @@ namespace EPCoinAcceptor
         {
             string instName = ((Iepid)this).InstanceName;
             createCoinForm();
-            propDescs[0].objProperty.setProperty(instName);
+            propDescs[ID_Name].objProperty.setProperty(instName);
             coin = (CoinSetting)propDescs[ID_Settings].objProperty.getCoreValue();
             coin.LoadSetting();
             // Runs once per setDefault; calling it again would subscribe a second handler and
             // raise InsertCoin twice per coin.
             coin.OnGetValue += new EventHandler(coin_OnGetValue);
             bool bReload = false;
-            ((IProperties)this).OnPropertyChange(0, propDescs[0].objProperty.getCoreValue(), ref bReload);
+            ((IProperties)this).OnPropertyChange(ID_Name, propDescs[ID_Name].objProperty.getCoreValue(), ref bReload);
         }
         void IPerformer.OnModeChange(bool bRun)
         {
