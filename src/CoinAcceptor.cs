@@ -844,7 +844,7 @@ namespace EPCoinAcceptor
         {
             get
             {
-                return clsAppGlobals.objUIText.GetText(objUIType,(ushort)0);
+                return clsAppGlobals.objUIText.GetText(objUIType,0);
             }
             set { TYPENAME = value; }
         }
@@ -860,7 +860,7 @@ namespace EPCoinAcceptor
         {
             get
             {
-                return clsAppGlobals.objUIText.GetText(objUIType,(ushort)1);
+                return clsAppGlobals.objUIText.GetText(objUIType,1);
             }
             set {sDesc = value;}
         }

@@ -993,7 +993,7 @@ namespace EPCoinAcceptor
 			}
 			if ( p is CoinSetting )
 			{
-				oValue = (CoinSetting) p;
+				oValue = p;
 			}
 			else
 			{
